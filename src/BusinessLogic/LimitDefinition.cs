@@ -82,6 +82,7 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
         }
         minVertSpeedLimitAscend = minVertSpeedAsc;
         minVertSpeedLimitDescend = minVertSpeedDesc;
+        calculatedMinVertSpeed = true;
       }
       if (speed <= 0)
       {

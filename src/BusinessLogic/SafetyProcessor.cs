@@ -124,7 +124,7 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
 			int i = 0;
 			foreach (string filename in filenames)
 			{
-				Task<Track> loadTask = Task.Factory.StartNew(() =>
+				Task<Track> loadTask = Task.Factory.StartNew<Track>(() =>
 					{
 						try
 						{

@@ -1,0 +1,29 @@
+using Xunit;
+using Zenvator.BalloonLogger.BSA.BusinessLogic;
+
+namespace BSA.Tests
+{
+    public class VersionTests
+    {
+        [Fact]
+        public void UpdateAnswerGivesTheNewVersionAfterTheMarker()
+        {
+            VersionManager.VersionInfo version;
+            Assert.True(VersionManager.VersionInfo.TryParseUpgradeResponse("ok [NEW]  3.1.x more", out version));
+            Assert.Equal("3.1.x", version.ToString());
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("[OK]")]
+        [InlineData("[NEW]   ")]
+        [InlineData("[NEW] 3.1")]
+        [InlineData("[NEW] 3.x.1")]
+        [InlineData("[NEW] 3..")]
+        public void UpdateAnswerWithoutAVersionGivesNone(string response)
+        {
+            VersionManager.VersionInfo version;
+            Assert.False(VersionManager.VersionInfo.TryParseUpgradeResponse(response, out version));
+        }
+    }
+}
