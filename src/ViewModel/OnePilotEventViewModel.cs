@@ -339,11 +339,10 @@ namespace Zenvator.BalloonLogger.BSA.ViewModel
             double min = double.MaxValue;
             double max = Double.MinValue;
             DataSeries<DateTime, double> res = new DataSeries<DateTime, double>();
-            // GPS altitude in meters is always used here, whatever mode the track was recorded
-            // with.
+            // QNH altitude in meters, as the altitude series that the band is drawn over.
             LoggerFileLib.AltitudeMode altitudeMode = new LoggerFileLib.AltitudeMode("use",
                 LoggerFileLib.AltitudeMode.AltitudeUnit.Meter,
-                LoggerFileLib.AltitudeMode.AltitudeSource.GpsAlt);
+                LoggerFileLib.AltitudeMode.AltitudeSource.QNH);
 
 
             foreach (LoggerFileLib.Position p in t.Points.Values)
