@@ -205,8 +205,9 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
     private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       // A null result means no newer version was reported or the check failed; both give
-      // NewVersionAvailable false.
-      VersionInfo? newVersion = (VersionInfo?)e.Result;
+      // NewVersionAvailable false. Result throws when the worker threw, so it is read only without
+      // an error.
+      VersionInfo? newVersion = e.Error == null ? (VersionInfo?)e.Result : null;
       bool newAvailable = false;
       newAvailable = newVersion.HasValue;
 
@@ -236,15 +237,15 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
         // ServicePointManager.
         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-        WebClient client = new WebClient();
+        using WebClient client = new WebClient();
         VersionInfo version = GetVersion();
         NameValueCollection data = new NameValueCollection();
         data.Add("Major", version.Major.ToString());
         data.Add("Minor", version.Minor.ToString());
         data.Add("Build", version.Tag);
 
-        ManagementObjectSearcher processorSearcher = new ManagementObjectSearcher(@"Select ProcessorId From Win32_processor");
-        ManagementObjectCollection processorCollection = processorSearcher.Get();
+        using ManagementObjectSearcher processorSearcher = new ManagementObjectSearcher(@"Select ProcessorId From Win32_processor");
+        using ManagementObjectCollection processorCollection = processorSearcher.Get();
         string processorId = "";
         // Only the first processor is used.
         foreach (ManagementObject mo in processorCollection)

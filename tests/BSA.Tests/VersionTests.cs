@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using Xunit;
 using Zenvator.BalloonLogger.BSA.BusinessLogic;
 
@@ -24,6 +26,18 @@ namespace BSA.Tests
         {
             VersionManager.VersionInfo version;
             Assert.False(VersionManager.VersionInfo.TryParseUpgradeResponse(response, out version));
+        }
+
+        [Fact]
+        public async Task FailedUpdateCheckEndsWithNoNewVersion()
+        {
+            // testhost.dll.config names a check URL; here the processor lookup or the post fails.
+            var manager = new VersionManager();
+            var completed = new TaskCompletionSource<VersionManager.UpdateCheckCompletedEventArgs>();
+            manager.UpdateCheckCompleted += (sender, e) => completed.SetResult(e);
+            manager.CheckUpgradeBackground();
+            VersionManager.UpdateCheckCompletedEventArgs result = await completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.False(result.NewVersionAvailable);
         }
     }
 }
