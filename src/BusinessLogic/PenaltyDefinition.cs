@@ -9,20 +9,22 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
   public class PenaltyDefinition : List<PenaltyPoints>, IComparable<PenaltyDefinition>
   {
     /// <summary>
-    /// Returns 0 only for equal counts where every entry has a match in other; any other case gives
-    /// -1, so this is an equality test, not an ordering.
+    /// Returns 0 only for equal counts where every entry has its own match in other; any other case
+    /// gives -1, so this is an equality test, not an ordering.
     /// </summary>
     public int CompareTo(PenaltyDefinition other)
     {
       if (other == null) return -1;
       if (this.Count != other.Count) return -1;
+      List<PenaltyPoints> unmatched = new List<PenaltyPoints>(other);
       foreach (PenaltyPoints pen1 in this)
       {
         bool found = false;
-        foreach (PenaltyPoints pen2 in other)
+        foreach (PenaltyPoints pen2 in unmatched)
         {
           if (pen1.CompareTo(pen2) == 0)
           {
+            unmatched.Remove(pen2);
             found = true;
             break;
           }

@@ -372,9 +372,7 @@ namespace Zenvator.BalloonLogger.BSA.ViewModel
 
         public bool HasViolations
         {
-            // Reading ViolationsView creates the view, so this is true whenever that view exists,
-            // even if there are no violations.
-            get { return ViolationsView != null; }
+            get { return PointEvent.Violations.Count > 0; }
         }
 
         public virtual string Title
