@@ -24,7 +24,7 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
       this.limits=limits;
     }
     /// <summary>
-    /// returns list of waypoint events
+    /// returns list of absolute vertical speed events
     /// </summary>
     /// <returns></returns>
     public List<IEvent> Run()
@@ -38,12 +38,12 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
       countPoints = 0;
       for (i = 0; i < keys.Length; i++)//for each point in track 
       {
-        PositionVario p2 = track.Points[keys[i]] as PositionVario;
-        DateTime t = p2.LocalTime;
+        PositionVario point = track.Points[keys[i]] as PositionVario;
+        DateTime t = point.LocalTime;
         double vertSpeed = 0;
         // vertSpeed is only set when the point is valid; an invalid point returns null and ends
         // any running event.
-        LimitViolationCollection lc = ProcessPoints(p2, ref vertSpeed);
+        LimitViolationCollection lc = ProcessPoints(point, ref vertSpeed);
         if (lc != null && lc.Count > 0)
         {
           if (ev == null)//start of event
@@ -77,20 +77,20 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
     /// <summary>
     /// Counts every point, valid or not, so CountPoints equals the number of points scanned.
     /// </summary>
-    private LimitViolationCollection ProcessPoints(PositionVario p1, ref double vertSpeed)
+    private LimitViolationCollection ProcessPoints(PositionVario point, ref double vertSpeed)
     {
       countPoints++;
 
-      if (!p1.Valid) return null;
+      if (!point.Valid) return null;
 
-      vertSpeed = p1.VarioMeterSecond;
+      vertSpeed = point.VarioMeterSecond;
 
       LimitViolationCollection lc = new LimitViolationCollection();
       foreach (Limit l in limits)
       {
         if (l.Check(double.MaxValue, double.MaxValue, vertSpeed))
         {
-          lc.Add(l, new LimitViolation(l, p1.VarioMeterSecond, 0));
+          lc.Add(l, new LimitViolation(l, point.VarioMeterSecond, 0));
         }
       }
       return lc;

@@ -31,22 +31,20 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
             int idxb = 0;
             // Both walks assume the keys and the local times rise together; otherwise the merge
             // below skips matches.
-            int[] pointTime1 = track1.Points.Keys.ToArray();
-            int[] pointTime2 = track2.Points.Keys.ToArray();
+            int[] keys1 = track1.Points.Keys.ToArray();
+            int[] keys2 = track2.Points.Keys.ToArray();
 
             var retVal = new List<IEvent>();
             NearmissEvent foundEvent = null;
 
             countPoints = 0;
-            idxa = 0;
-            idxb = 0;
 
             // Merge walk: only the index with the earlier time advances, so each equal-time pair
             // is processed once.
-            while (idxa < pointTime1.Length && idxb < pointTime2.Length)
+            while (idxa < keys1.Length && idxb < keys2.Length)
             {
-                var p1 = track1.Points[pointTime1[idxa]] as PositionVario;
-                var p2 = track2.Points[pointTime2[idxb]] as PositionVario;
+                var p1 = track1.Points[keys1[idxa]] as PositionVario;
+                var p2 = track2.Points[keys2[idxb]] as PositionVario;
 
                 var time1 = p1.LocalTime;
                 var time2 = p2.LocalTime;
@@ -65,8 +63,8 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
                             foundEvent = new NearmissEvent(
                                 track1,
                                 track2,
-                                pointTime1[idxa],
-                                pointTime2[idxb],
+                                keys1[idxa],
+                                keys2[idxb],
                                 time1,
                                 distance3d,
                                 distance2d,
@@ -80,8 +78,8 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
                         else
                         {
                             foundEvent.Update(
-                                pointTime1[idxa],
-                                pointTime2[idxb],
+                                keys1[idxa],
+                                keys2[idxb],
                                 time1,
                                 distance3d,
                                 distance2d,
@@ -158,8 +156,8 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
 
             // Coordinates are parsed as whole numbers and their differences used directly as
             // distances, e.g. 5230 and 5180 give 50.
-            double distCoord1 = (double)int.Parse(p1.Coord1.Substring(4)) - int.Parse(p2.Coord1.Substring(4));
-            double distCoord2 = (double)int.Parse(p1.Coord2) - int.Parse(p2.Coord2);
+            double distCoord1 = int.Parse(p1.Coord1.Substring(4)) - int.Parse(p2.Coord1.Substring(4));
+            double distCoord2 = int.Parse(p1.Coord2) - int.Parse(p2.Coord2);
 
             // Each axis is checked alone before the square root, so pairs far apart on one axis
             // are dropped early.

@@ -45,10 +45,10 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
                 ev = null;//an event never continues from one waypoint to the next
                 for (i = 0; i < keys.Length; i++)//for each point in track 
                 {
-                    PositionVario p2 = track.Points[keys[i]] as PositionVario;
-                    DateTime t = p2.LocalTime;
+                    PositionVario point = track.Points[keys[i]] as PositionVario;
+                    DateTime t = point.LocalTime;
                     double distance3d = 0, distance2d = 0, vertSpeed = 0;
-                    LimitViolationCollection lc = ProcessPoints(p2, wpt, ref distance3d, ref distance2d, ref vertSpeed);
+                    LimitViolationCollection lc = ProcessPoints(point, wpt, ref distance3d, ref distance2d, ref vertSpeed);
                     if (lc != null && lc.Count > 0)
                     {
                         if (ev == null)//start of event
@@ -79,20 +79,20 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
             return events;
         }
 
-        private LimitViolationCollection ProcessPoints(PositionVario p1, Waypoint wpt, ref double distance3d, ref double distance2d, ref double vertSpeed)
+        private LimitViolationCollection ProcessPoints(PositionVario point, Waypoint wpt, ref double distance3d, ref double distance2d, ref double vertSpeed)
         {
             countPoints++;
 
-            if (!p1.Valid) return null;
+            if (!point.Valid) return null;
 
-            vertSpeed = p1.VarioMeterSecond;
+            vertSpeed = point.VarioMeterSecond;
 
             // The first three characters of Coord1 are treated as a zone; points in another zone
             // are skipped, as the integer differences below are only compared inside one zone.
-            if (p1.Coord1.Substring(0, 3) != wpt.Coord1.Substring(0, 3)) return null;
+            if (point.Coord1.Substring(0, 3) != wpt.Coord1.Substring(0, 3)) return null;
 
             //1. filter same altitude
-            double palt = p1.GetAltitudeMeter(settings.AltitudeMode, settings.QNH, track.InstrumentError, track.LoggerType);
+            double palt = point.GetAltitudeMeter(settings.AltitudeMode, settings.QNH, track.InstrumentError, track.LoggerType);
             double walt = wpt.AltitudeMeter;
             double deltaAltitude = Math.Abs(palt - walt);
 
@@ -102,15 +102,15 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
 
             //2. filter same 2D distance
 
-            double deltaLat = int.Parse(p1.Coord1.Substring(4)) - int.Parse(wpt.Coord1.Substring(4));
-            double deltaLon = (double)int.Parse(p1.Coord2) - (double)int.Parse(wpt.Coord2);
+            double deltaEasting = int.Parse(point.Coord1.Substring(4)) - int.Parse(wpt.Coord1.Substring(4));
+            double deltaNorthing = int.Parse(point.Coord2) - int.Parse(wpt.Coord2);
 
             // Differences can be negative, and a negative value always passes this check; the
             // later distance check catches it.
-            if (!limits.CheckMaxDistance2d(deltaLon)) return null;
-            if (!limits.CheckMaxDistance2d(deltaLat)) return null;
+            if (!limits.CheckMaxDistance2d(deltaNorthing)) return null;
+            if (!limits.CheckMaxDistance2d(deltaEasting)) return null;
 
-            distance2d = Math.Sqrt(deltaLat * deltaLat + deltaLon * deltaLon);
+            distance2d = Math.Sqrt(deltaEasting * deltaEasting + deltaNorthing * deltaNorthing);
             if (!limits.CheckMaxDistance2d(distance2d)) return null;
 
             // distance3d is kept for the event only; Limit checks receive the 2D distance and
@@ -122,7 +122,7 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
             {
                 if (l.Check(distance2d, deltaAltitude, vertSpeed))
                 {
-                    lc.Add(l, new LimitViolation(l, p1.VarioMeterSecond, 0));
+                    lc.Add(l, new LimitViolation(l, point.VarioMeterSecond, 0));
                 }
             }
             return lc;

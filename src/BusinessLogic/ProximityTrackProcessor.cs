@@ -52,8 +52,6 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
 			ProximityEvent ev = null;
 			countPoints = 0;
 
-			count1 = 0; count2 = 0;
-
 			// Merge-style walk: on equal times both indices advance, otherwise only the one with
 			// the earlier time, so each matched second is compared once.
 			while (count1 < keys1.Length && count2 < keys2.Length)
@@ -146,8 +144,8 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
 
 			// The text after the first four characters of Coord1 and all of Coord2 are parsed as
 			// integers and subtracted directly as metre offsets.
-			double dx = (double)int.Parse(p1.Coord1.Substring(4)) - (double)int.Parse(p2.Coord1.Substring(4));
-			double dy = (double)int.Parse(p1.Coord2) - (double)int.Parse(p2.Coord2);
+			double dx = int.Parse(p1.Coord1.Substring(4)) - int.Parse(p2.Coord1.Substring(4));
+			double dy = int.Parse(p1.Coord2) - int.Parse(p2.Coord2);
 
 			// Cheap per-axis rejection before the square root.
 			if ((dy > proximity3d) || (dx > proximity3d))
