@@ -247,16 +247,16 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
 
                     // If no system named "UTM WGS84" is found, this stays null and is passed on as
                     // null.
-                    CoordSystem gkCoordinateSystem = null;
+                    CoordSystem utmCoordinateSystem = null;
                     foreach (var cs in csdirectory)
                     {
                         if (cs.Name == "UTM WGS84")
                         {
-                            gkCoordinateSystem = cs;
+                            utmCoordinateSystem = cs;
                             break;
                         }
                     }
-                    analyzeSettings = new AnalyzeSettings(gkCoordinateSystem, AltitudeMode, QNH, new InstrumentError(), UtcOffset);
+                    analyzeSettings = new AnalyzeSettings(utmCoordinateSystem, AltitudeMode, QNH, new InstrumentError(), UtcOffset);
                     // Set after construction, so every rebuilt instance carries it.
                     analyzeSettings.IgnoreSignature = true;
                 }
@@ -377,20 +377,20 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
         }
 
         /// <summary>
-        /// Only one limit is defined; its name is "Limit4" even though the variable is limit1.
+        /// Only one limit is defined, named "Limit4".
         /// </summary>
         public static LimitDefinition GetDefaultAbsVerticalLimits()
         {
             var limits = new LimitDefinition();
 
-            var limit1 = new LimitAbs("Limit4", 8, 10);
-            limit1.PenaltyLower = new PenaltyDefinition();
-            limit1.PenaltyLower.Add(new PenaltyPoints(8.01, 250));
-            limit1.PenaltyLower.Add(new PenaltyPoints(9.01, 500));
-            limit1.PenaltyLower.Add(new PenaltyPoints(10.01, 750));
-            limit1.PenaltyLower.Add(new PenaltyPoints(11.01, 1000));
+            var limit4 = new LimitAbs("Limit4", 8, 10);
+            limit4.PenaltyLower = new PenaltyDefinition();
+            limit4.PenaltyLower.Add(new PenaltyPoints(8.01, 250));
+            limit4.PenaltyLower.Add(new PenaltyPoints(9.01, 500));
+            limit4.PenaltyLower.Add(new PenaltyPoints(10.01, 750));
+            limit4.PenaltyLower.Add(new PenaltyPoints(11.01, 1000));
 
-            limits.Add(limit1);
+            limits.Add(limit4);
 
             return limits;
         }

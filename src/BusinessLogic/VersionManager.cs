@@ -208,8 +208,7 @@ namespace Zenvator.BalloonLogger.BSA.BusinessLogic
       // NewVersionAvailable false. Result throws when the worker threw, so it is read only without
       // an error.
       VersionInfo? newVersion = e.Error == null ? (VersionInfo?)e.Result : null;
-      bool newAvailable = false;
-      newAvailable = newVersion.HasValue;
+      bool newAvailable = newVersion.HasValue;
 
       if (UpdateCheckCompleted != null)
       {

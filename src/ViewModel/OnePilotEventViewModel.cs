@@ -46,8 +46,7 @@ namespace Zenvator.BalloonLogger.BSA.ViewModel
                 if (!mapCenter.HasValue)
                 {
                     //use default position
-                    Helper.GeoPoint newCenter = WaypointLocation;
-                    mapCenter = newCenter;
+                    mapCenter = WaypointLocation;
                 }
                 return mapCenter;
             }
